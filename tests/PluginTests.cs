@@ -82,8 +82,15 @@ namespace CPluginChromData.Tests
             return data;
         }
 
-        private string[] ReportLines()
+        /// <summary>
+        /// Starts the plug-in with these report settings, writes the run in the text layout type
+        /// and reads the report back.
+        /// </summary>
+        private string[] Report(ChromaDataConvertType type, bool showUnknown = true, bool showUnCalib = true)
         {
+            CPluginChromDataConvertor plugin = Start(showUnknown: showUnknown, showUnCalib: showUnCalib);
+            plugin.UsrCfg.ConvertType = type;
+            plugin.AfterUpdateData(Run(), 0);
             return File.ReadAllLines(RunDir + "/样品A_20261213102030.txt");
         }
 
@@ -142,11 +149,7 @@ namespace CPluginChromData.Tests
         [Fact]
         public void AgilentTxt1_ColumnsInOrderWithUnit_BatchStopTimeAndTotals()
         {
-            CPluginChromDataConvertor plugin = Start();
-            plugin.UsrCfg.ConvertType = ChromaDataConvertType.AgilentTxt1;
-            plugin.AfterUpdateData(Run(), 0);
-
-            string[] lines = ReportLines();
+            string[] lines = Report(ChromaDataConvertType.AgilentTxt1);
             Assert.Contains("批号: L-42", lines);
             Assert.Contains("停止时间: 2026-12-13 10:35:30", lines);
             int table = Array.IndexOf(lines, "[分析结果]");
@@ -159,11 +162,7 @@ namespace CPluginChromData.Tests
         [Fact]
         public void AgilentTxt1_ShowUnCalibOff_SkipsZeroContentPeaks()
         {
-            CPluginChromDataConvertor plugin = Start(showUnCalib: false);
-            plugin.UsrCfg.ConvertType = ChromaDataConvertType.AgilentTxt1;
-            plugin.AfterUpdateData(Run(), 0);
-
-            string[] lines = ReportLines();
+            string[] lines = Report(ChromaDataConvertType.AgilentTxt1, showUnCalib: false);
             Assert.DoesNotContain(lines, line => line.Contains("乙烷"));
             Assert.StartsWith("          3  ", lines[^3]);
             Assert.Contains("     350.0000", lines[^1]);
@@ -172,22 +171,14 @@ namespace CPluginChromData.Tests
         [Fact]
         public void AgilentTxtSimuDist_PercentOverAllChannels_UnknownNumberedOnlyWhenShown()
         {
-            CPluginChromDataConvertor plugin = Start();
-            plugin.UsrCfg.ConvertType = ChromaDataConvertType.AgilentTxtSimuDist;
-            plugin.AfterUpdateData(Run(), 0);
-
-            string[] lines = ReportLines();
+            string[] lines = Report(ChromaDataConvertType.AgilentTxtSimuDist);
             int table = Array.FindIndex(lines, line => line.StartsWith("----------|"));
             Assert.Equal("      甲烷   1.000    BB  0.1000    1.00000e2    1.00000e1 25.00000     1.5000", lines[table + 1]);
             Assert.Equal("         1   2.000    BB  0.1000    5.00000e1    5.00000e0 12.50000     0.5000", lines[table + 2]);
             Assert.Equal("         2   1.500    BB  0.1000    2.00000e2    2.00000e1 50.00000     2.0000", lines[table + 4]);
             Assert.Equal("总量 :                              4.00000e2    4.00000e1  100.000     4.0000", lines[table + 5]);
 
-            plugin = Start(showUnknown: false);
-            plugin.UsrCfg.ConvertType = ChromaDataConvertType.AgilentTxtSimuDist;
-            plugin.AfterUpdateData(Run(), 0);
-
-            lines = ReportLines();
+            lines = Report(ChromaDataConvertType.AgilentTxtSimuDist, showUnknown: false);
             Assert.StartsWith("      乙烷 ", lines[table + 2]);
             Assert.StartsWith("总量 :", lines[table + 3]);
         }
@@ -195,11 +186,7 @@ namespace CPluginChromData.Tests
         [Fact]
         public void AgilentTxtPONA_StartsFromNarrowerColumns()
         {
-            CPluginChromDataConvertor plugin = Start();
-            plugin.UsrCfg.ConvertType = ChromaDataConvertType.AgilentTxtPONA;
-            plugin.AfterUpdateData(Run(), 0);
-
-            string[] lines = ReportLines();
+            string[] lines = Report(ChromaDataConvertType.AgilentTxtPONA);
             int table = Array.FindIndex(lines, line => line.StartsWith("-----|"));
             Assert.Equal("-----|-------|----|-------|----------|----------|--------|----------|", lines[table]);
             Assert.Equal(" 甲烷   1.000   BB  0.1000  1.00000e2  1.00000e1 25.00000     1.5000", lines[table + 1]);
