@@ -1010,13 +1010,13 @@ namespace PelteTor.Modules
                 writer.WriteLine("[分析结果]");
 
                 string[] resOrders = cfg.GetCfgText("labelResOrder").Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
-                List<string> resultOrders1 = resOrders.ToList();
+                List<string> resultOrders = resOrders.ToList();
                 // Whenever the content column is selected, a unit column is added at the end of
                 // the order.
-                if (resultOrders1.Find(a => a == "checkResultRawCon") != null)
+                if (resultOrders.Find(a => a == "checkResultRawCon") != null)
                 {
-                    resultOrders1.Add("checkResultUnit");
-                    resOrders = resultOrders1.ToArray();
+                    resultOrders.Add("checkResultUnit");
+                    resOrders = resultOrders.ToArray();
                 }
                 // Context names a PeakStruct property that is read by reflection. "Index",
                 // "=Fields!Channel.Value" and "peakType" are not read that way; they are handled
@@ -1040,35 +1040,35 @@ namespace PelteTor.Modules
                     {"checkResultPeakType", new TablixColInfo(){ Width=1.4, Header="峰型", Context="peakType" } },
                     {"checkResultUnit", new TablixColInfo(){ Width=1.4, Header="单位", Context="unit" } }
                 };
-                string text = "";
-                string text2 = "";
+                string rule = "";
+                string header = "";
 
                 // Keys without an entry here are left out of the header and the rows. They still
                 // count in resOrders.Length, though, which sizes the row rules and the totals
                 // array.
-                foreach (string item2 in resOrders)
+                foreach (string key in resOrders)
                 {
-                    if (tablixColInfos.ContainsKey(item2))
+                    if (tablixColInfos.ContainsKey(key))
                     {
-                        text = text + new string('-', 12) + "|";
-                        int charLength = GetCharLength(tablixColInfos[item2].Header);
+                        rule = rule + new string('-', 12) + "|";
+                        int charLength = GetCharLength(tablixColInfos[key].Header);
                         // Headers are right-aligned to 11 columns using double-width counting. A
                         // header wider than 11 is not cut.
-                        text2 = text2 + new string(' ', Math.Max(0, 11 - charLength)) + tablixColInfos[item2].Header + "  ";
+                        header = header + new string(' ', Math.Max(0, 11 - charLength)) + tablixColInfos[key].Header + "  ";
                     }
                 }
 
                 // Trim also removes a leading '|', but every segment starts with '-', so only the
                 // trailing bar goes.
-                text = text.Trim('|');
-                writer.WriteLine(text);
-                writer.WriteLine(text2);
-                writer.WriteLine(text);
+                rule = rule.Trim('|');
+                writer.WriteLine(rule);
+                writer.WriteLine(header);
+                writer.WriteLine(rule);
 
                 // One running total per position in resOrders. The index matches the column loop
                 // below, not the filtered header.
-                double[] array = new double[resOrders.Length];
-                int num2 = 0;
+                double[] totals = new double[resOrders.Length];
+                int peakNumber = 0;
 
                 Log.Info($"data.Channels.Count={data.Channels.Count}");
 
@@ -1076,108 +1076,108 @@ namespace PelteTor.Modules
                 {
                     Log.Info($"chan={channel.Info.Name}, result count={channel.Results.List.Count}");
 
-                    foreach (PeakStruct item3 in channel.Results.List)
+                    foreach (PeakStruct peak in channel.Results.List)
                     {
                         // Unnamed peaks are skipped unless checkShowUnknown is on.
-                        if (string.IsNullOrEmpty(item3.name) && !cfg.GetCfgBool("checkShowUnknown"))
+                        if (string.IsNullOrEmpty(peak.name) && !cfg.GetCfgBool("checkShowUnknown"))
                         {
                             continue;
                         }
 
                         // Peaks with zero content are treated as uncalibrated and skipped unless
                         // checkShowUnCalib is on. Skipped peaks add nothing to the totals.
-                        if (item3.rawCon == 0.0 && !cfg.GetCfgBool("checkShowUnCalib"))
+                        if (peak.rawCon == 0.0 && !cfg.GetCfgBool("checkShowUnCalib"))
                         {
                             continue;
                         }
 
-                        string text3 = "";
+                        string row = "";
                         // Peak numbers count only the rows that are written, starting at 1, across
                         // all channels.
-                        num2++;
+                        peakNumber++;
 
                         for (int i = 0; i < resOrders.Length; i++)
                         {
-                            string text4 = resOrders[i];
+                            string key = resOrders[i];
 
-                            if (!tablixColInfos.ContainsKey(text4))
+                            if (!tablixColInfos.ContainsKey(key))
                             {
                                 continue;
                             }
 
-                            if (text4 == "checkResultIndex")
+                            if (key == "checkResultIndex")
                             {
-                                text3 += $"{num2,11}  ";
+                                row += $"{peakNumber,11}  ";
                                 continue;
                             }
 
-                            if (text4 == "checkResultPeakType")
+                            if (key == "checkResultPeakType")
                             {
-                                string text5 = ChromAlgorithm.ConvertPeakType(item3);
-                                text3 += $"{text5,11}  ";
+                                string peakType = ChromAlgorithm.ConvertPeakType(peak);
+                                row += $"{peakType,11}  ";
                                 continue;
                             }
 
-                            if (text4 == "checkResultChannel")
+                            if (key == "checkResultChannel")
                             {
-                                text3 = text3 + new string(' ', Math.Max(0, 11 - GetCharLength(channel.Info.Name))) + channel.Info.Name + "  ";
+                                row = row + new string(' ', Math.Max(0, 11 - GetCharLength(channel.Info.Name))) + channel.Info.Name + "  ";
                                 continue;
                             }
 
                             // GetProperty finds public properties only. A Context with no matching
                             // property leaves the cell out, which shifts the rest of that row to
                             // the left.
-                            PropertyInfo property2 = typeof(PeakStruct).GetProperty(tablixColInfos[text4].Context);
+                            PropertyInfo property = typeof(PeakStruct).GetProperty(tablixColInfos[key].Context);
 
-                            if (property2 == null)
+                            if (property == null)
                             {
                                 continue;
                             }
 
-                            object value = property2.GetValue(item3, null);
+                            object value = property.GetValue(peak, null);
 
                             if (value is string)
                             {
-                                string text6 = (string)value;
-                                int charLength2 = GetCharLength(text6);
-                                text3 = text3 + new string(' ', Math.Max(0, 11 - charLength2)) + text6 + "  ";
+                                string str = (string)value;
+                                int charLength = GetCharLength(str);
+                                row = row + new string(' ', Math.Max(0, 11 - charLength)) + str + "  ";
                             }
                             else
                             {
                                 // Non-string values are formatted to 4 decimal places in 11
                                 // columns. A null value gives 11 blanks.
-                                text3 += $"{value,11:0.0000}  ";
+                                row += $"{value,11:0.0000}  ";
                             }
 
                             // Only double values are added to the totals. Integers and other types
                             // are shown but not summed.
                             if (value is double)
                             {
-                                double num3 = (double)value;
-                                array[i] += num3;
+                                double num = (double)value;
+                                totals[i] += num;
                             }
                         }
 
-                        writer.WriteLine(text3);
+                        writer.WriteLine(row);
                     }
                 }
 
                 // 13 columns for each entry in resOrders, including keys that have no column, so
                 // the rule can be longer than the table.
                 writer.WriteLine(new string('-', 13 * resOrders.Length));
-                string text7 = "";
+                string totalLine = "";
 
                 for (int j = 0; j < resOrders.Length; j++)
                 {
-                    string text8 = resOrders[j];
+                    string key = resOrders[j];
 
-                    if (text8 == "checkResultCompound")
+                    if (key == "checkResultCompound")
                     {
                         // The "总计:" label takes the compound-name column. It is padded to 13
                         // because cells are 11 wide plus 2 spaces.
-                        text7 += $"{"总计:",13}";
+                        totalLine += $"{"总计:",13}";
                     }
-                    else if (!tablixColInfos.ContainsKey(text8))
+                    else if (!tablixColInfos.ContainsKey(key))
                     {
                         continue;
                     }
@@ -1185,24 +1185,24 @@ namespace PelteTor.Modules
                     {
                         // Only columns whose property is a double show a total. Every other column
                         // gets 13 blanks.
-                        PropertyInfo property3 = typeof(PeakStruct).GetProperty(tablixColInfos[text8].Context);
+                        PropertyInfo property = typeof(PeakStruct).GetProperty(tablixColInfos[key].Context);
 
-                        if (property3 == null)
+                        if (property == null)
                         {
-                            text7 += new string(' ', 13);
+                            totalLine += new string(' ', 13);
                         }
-                        else if (property3.PropertyType == typeof(double))
+                        else if (property.PropertyType == typeof(double))
                         {
-                            text7 += $"{array[j],13:0.0000}";
+                            totalLine += $"{totals[j],13:0.0000}";
                         }
                         else
                         {
-                            text7 += new string(' ', 13);
+                            totalLine += new string(' ', 13);
                         }
                     }
                 }
 
-                writer.WriteLine(text7);
+                writer.WriteLine(totalLine);
                 writer.Close();
                 writer = null;
                 Copy2Path(file);
@@ -1236,10 +1236,10 @@ namespace PelteTor.Modules
                 }
 
                 string dir = data.ChromInfo.RawPath.TrimEnd('/').TrimEnd('\\');
-                string value0 = dir + "/Report00.CSV";
-                string value1 = dir + "/Report01.CSV";
+                string metaFile = dir + "/Report00.CSV";
+                string peakFile = dir + "/Report01.CSV";
 
-                writer = new StreamWriter(value0, false, Encoding.UTF8);
+                writer = new StreamWriter(metaFile, false, Encoding.UTF8);
 
                 writer.WriteLine("\"Sample Name\",\"" + data.ChromInfo.Sample + "\",\"\"");
                 writer.WriteLine("\"Sample Info\",\"" + data.ChromInfo.Operator + "\",\"\"");
@@ -1273,9 +1273,9 @@ namespace PelteTor.Modules
 
                 // Must match the seven fields written per peak row below. If a row field is added
                 // or removed, change this count and the column lines too.
-                int value2 = 7;
+                int columnCount = 7;
 
-                writer.WriteLine($"\"Number of Columns\",\"{value2}\",\"\"");
+                writer.WriteLine($"\"Number of Columns\",\"{columnCount}\",\"\"");
                 writer.WriteLine("\"Column 1\",\"Peak Number\",\"\"");
                 writer.WriteLine("\"Column 2\",\"Retention Time\",\"min\"");
                 writer.WriteLine("\"Column 3\",\"Peak Type\",\"\"");
@@ -1288,32 +1288,32 @@ namespace PelteTor.Modules
                 writer = null;
                 // The first file is closed before the second is opened, so only one writer is live
                 // at a time and the catch never closes the wrong one.
-                writer = new StreamWriter(value1, false, Encoding.UTF8);
+                writer = new StreamWriter(peakFile, false, Encoding.UTF8);
 
                 for (int i = 0; i < data.Channels[index].Results.List.Count; i++)
                 {
                     PeakStruct peak = data.Channels[index].Results.List[i];
-                    string text4 = "";
+                    string row = "";
                     // Peak numbers in this file start at 0.
-                    text4 += $"{i}";
+                    row += $"{i}";
                     // Numbers are written with default ToString, which uses the current culture,
                     // and are not quoted.
-                    text4 += $",{peak.apexTime}";
+                    row += $",{peak.apexTime}";
                     // Every peak is written with the constant type "BP  ".
-                    text4 += ",\"BP  \"";
-                    text4 += $",{peak.width}";
-                    text4 += $",{peak.area}";
-                    text4 += $",{peak.height}";
-                    text4 += $",{peak.normalCon}";
-                    writer.WriteLine(text4);
+                    row += ",\"BP  \"";
+                    row += $",{peak.width}";
+                    row += $",{peak.area}";
+                    row += $",{peak.height}";
+                    row += $",{peak.normalCon}";
+                    writer.WriteLine(row);
                 }
 
                 writer.Close();
                 writer = null;
                 // Both files are copied only after both have been written. A failure before this
                 // point copies neither.
-                Copy2Path(value0);
-                Copy2Path(value1);
+                Copy2Path(metaFile);
+                Copy2Path(peakFile);
             }
             catch (Exception ex)
             {
