@@ -381,9 +381,9 @@ namespace PelteTor.Modules
 
                 // 初始化字符串长度，使其适应最大字符串长度
                 int indexlen = 10;
-                int channellen = 7;
-                int RTlen = 5;
-                int peaklen = 7;
+                int rtlen = 7;
+                int typelen = 5;
+                int widthlen = 7;
                 int arealen = 12;
                 int heightlen = 12;
                 int areaperlen = 8;
@@ -449,9 +449,9 @@ namespace PelteTor.Modules
                 // Headers get width + 1 so that they line up with data cells, which are width wide
                 // and joined by single spaces.
                 title += FormatTitle("峰",indexlen + 1);
-                title += FormatTitle("保留时间", channellen + 1);
-                title += FormatTitle("类型", RTlen + 1);
-                title += FormatTitle("峰宽", peaklen + 1);
+                title += FormatTitle("保留时间", rtlen + 1);
+                title += FormatTitle("类型", typelen + 1);
+                title += FormatTitle("峰宽", widthlen + 1);
                 title += FormatTitle("峰面积", arealen + 1);
                 title += FormatTitle("峰高", heightlen + 1);
                 title += FormatTitle("峰面积", areaperlen + 1);
@@ -462,9 +462,9 @@ namespace PelteTor.Modules
 
                 string title2 = "";
                 title2 += FormatTitle("#", indexlen + 1);
-                title2 += FormatTitle("[min] ", channellen + 1);
-                title2 += FormatTitle("   ", RTlen + 1);
-                title2 += FormatTitle("[min] ", peaklen + 1);
+                title2 += FormatTitle("[min] ", rtlen + 1);
+                title2 += FormatTitle("   ", typelen + 1);
+                title2 += FormatTitle("[min] ", widthlen + 1);
                 title2 += FormatTitle("[pA*s] ", arealen + 1);
                 title2 += FormatTitle("[pA]", heightlen + 1);
                 title2 += FormatTitle("% ", areaperlen + 1);
@@ -473,9 +473,9 @@ namespace PelteTor.Modules
 
                 string title3 = "";
                 title3 += AddStr("-", indexlen) + "|";
-                title3 += AddStr("-", channellen) + "|";
-                title3 += AddStr("-", RTlen) + "|";
-                title3 += AddStr("-", peaklen) + "|";
+                title3 += AddStr("-", rtlen) + "|";
+                title3 += AddStr("-", typelen) + "|";
+                title3 += AddStr("-", widthlen) + "|";
                 title3 += AddStr("-", arealen) + "|";
                 title3 += AddStr("-", heightlen) + "|";
                 title3 += AddStr("-", areaperlen) + "|";
@@ -547,20 +547,20 @@ namespace PelteTor.Modules
                             name = " " + name;
                         }
                         string RT = results.List[j].apexTime.ToString("0.000");
-                        while (RT.Length < channellen)
+                        while (RT.Length < rtlen)
                         {
                             RT = " " + RT;
                         }
 
                         // Every peak is reported as type "BB", whatever its actual shape.
                         string type = "BB";
-                        while (type.Length < RTlen)
+                        while (type.Length < typelen)
                         {
                             type = " " + type;
                         }
 
                         string peakWidth = results.List[j].width.ToString("0.0000");
-                        while (peakWidth.Length < peaklen)
+                        while (peakWidth.Length < widthlen)
                         {
                             peakWidth = " " + peakWidth;
                         }
@@ -609,9 +609,9 @@ namespace PelteTor.Modules
                 // The label "总量 :" is 6 columns wide here (two Chinese characters plus " :").
                 // Subtracting 6 keeps the area total under the area column.
                 totaltitle += AddStr(" ", indexlen + 1 - 6);
-                totaltitle += AddStr(" ", channellen + 1);
-                totaltitle += AddStr(" ", RTlen + 1);
-                totaltitle += AddStr(" ", peaklen + 1);
+                totaltitle += AddStr(" ", rtlen + 1);
+                totaltitle += AddStr(" ", typelen + 1);
+                totaltitle += AddStr(" ", widthlen + 1);
 
                 string atotalArea = totalArea.ToString("E5").Replace("E+00", "e").Replace("E-00", "e-");
                 while (atotalArea.Length < arealen)
@@ -689,9 +689,9 @@ namespace PelteTor.Modules
 
                 // 初始化字符串长度，使其适应最大字符串长度
                 int indexlen = 4;
-                int channellen = 7;
-                int RTlen = 4;
-                int peaklen = 7;
+                int rtlen = 7;
+                int typelen = 4;
+                int widthlen = 7;
                 int arealen = 10;
                 int heightlen = 10;
                 int areaperlen = 8;
@@ -753,9 +753,9 @@ namespace PelteTor.Modules
                 string title = "";
 
                 title += FormatTitle("峰", indexlen + 1);
-                title += FormatTitle("保留时间", channellen + 1);
-                title += FormatTitle("类型", RTlen + 1);
-                title += FormatTitle("峰宽", peaklen + 1);
+                title += FormatTitle("保留时间", rtlen + 1);
+                title += FormatTitle("类型", typelen + 1);
+                title += FormatTitle("峰宽", widthlen + 1);
                 title += FormatTitle("峰面积", arealen + 1);
                 title += FormatTitle("峰高", heightlen + 1);
                 title += FormatTitle("峰面积", areaperlen + 1);
@@ -766,9 +766,9 @@ namespace PelteTor.Modules
 
                 string title2 = "";
                 title2 += FormatTitle("#", indexlen + 1);
-                title2 += FormatTitle("[min] ", channellen + 1);
-                title2 += FormatTitle("   ", RTlen + 1);
-                title2 += FormatTitle("[min] ", peaklen + 1);
+                title2 += FormatTitle("[min] ", rtlen + 1);
+                title2 += FormatTitle("   ", typelen + 1);
+                title2 += FormatTitle("[min] ", widthlen + 1);
                 title2 += FormatTitle("[pA*s] ", arealen + 1);
                 title2 += FormatTitle("[pA]", heightlen + 1);
                 title2 += FormatTitle("% ", areaperlen + 1);
@@ -776,9 +776,9 @@ namespace PelteTor.Modules
 
                 string title3 = "";
                 title3 += AddStr("-", indexlen) + "|";
-                title3 += AddStr("-", channellen) + "|";
-                title3 += AddStr("-", RTlen) + "|";
-                title3 += AddStr("-", peaklen) + "|";
+                title3 += AddStr("-", rtlen) + "|";
+                title3 += AddStr("-", typelen) + "|";
+                title3 += AddStr("-", widthlen) + "|";
                 title3 += AddStr("-", arealen) + "|";
                 title3 += AddStr("-", heightlen) + "|";
                 title3 += AddStr("-", areaperlen) + "|";
@@ -846,19 +846,19 @@ namespace PelteTor.Modules
                             name = " " + name;
                         }
                         string RT = results.List[j].apexTime.ToString("0.000");
-                        while (RT.Length < channellen)
+                        while (RT.Length < rtlen)
                         {
                             RT = " " + RT;
                         }
 
                         string type = "BB";
-                        while (type.Length < RTlen)
+                        while (type.Length < typelen)
                         {
                             type = " " + type;
                         }
 
                         string peakWidth = results.List[j].width.ToString("0.0000");
-                        while (peakWidth.Length < peaklen)
+                        while (peakWidth.Length < widthlen)
                         {
                             peakWidth = " " + peakWidth;
                         }
@@ -898,9 +898,9 @@ namespace PelteTor.Modules
                 // 总量
                 string totaltitle = "总量 :";
                 totaltitle += AddStr(" ", indexlen + 1 - 6);
-                totaltitle += AddStr(" ", channellen + 1);
-                totaltitle += AddStr(" ", RTlen + 1);
-                totaltitle += AddStr(" ", peaklen + 1);
+                totaltitle += AddStr(" ", rtlen + 1);
+                totaltitle += AddStr(" ", typelen + 1);
+                totaltitle += AddStr(" ", widthlen + 1);
 
                 string atotalArea = totalArea.ToString("E5").Replace("E+00", "e").Replace("E-00", "e-");
                 while (atotalArea.Length < arealen)
