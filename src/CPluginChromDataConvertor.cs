@@ -366,7 +366,7 @@ namespace PelteTor.Modules
 
             try
             {
-                ReportCreater? cfg = new ReportCreater();
+                ReportCreater cfg = new ReportCreater();
                 // labelResOrder is a semicolon-separated list of column keys. Here it is used only
                 // to decide whether the content (rawCon) column is shown.
                 string[] resOrders = cfg.GetCfgText("labelResOrder").Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
@@ -491,7 +491,7 @@ namespace PelteTor.Modules
 
                 double totalArea = 0;
                 double totalHeight = 0;
-                Double areaSum = 0;
+                double areaSum = 0;
                 double rawConSum = 0;
 
                 // 一次性求出所有通道算总面积百分比用
@@ -589,7 +589,7 @@ namespace PelteTor.Modules
                             areaPer = " " + areaPer;
                         }
 
-                        string? rawCon = results.List[j].rawCon.ToString("0.0000");
+                        string rawCon = results.List[j].rawCon.ToString("0.0000");
                         while (rawCon.Length < rawcollen)
                         {
                             rawCon = " " + rawCon;
@@ -631,7 +631,7 @@ namespace PelteTor.Modules
                     areaSumPer = " " + areaSumPer;
                 }
 
-                string? rawConSumCon = rawConSum.ToString("0.0000");
+                string rawConSumCon = rawConSum.ToString("0.0000");
                 while (rawConSumCon.Length < rawcollen)
                 {
                     rawConSumCon = " " + rawConSumCon;
@@ -678,7 +678,7 @@ namespace PelteTor.Modules
 
             try
             {
-                ReportCreater? cfg = new ReportCreater();
+                ReportCreater cfg = new ReportCreater();
                 string[] resOrders = cfg.GetCfgText("labelResOrder").Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
                 string dir = data.ChromInfo.RawPath.TrimEnd('/').TrimEnd('\\');
                 string fileName = ParseNameVariables(UsrCfg.FileFormat, data);
@@ -794,7 +794,7 @@ namespace PelteTor.Modules
 
                 double totalArea = 0;
                 double totalHeight = 0;
-                Double areaSum = 0;
+                double areaSum = 0;
                 double rawConSum = 0;
 
                 // 一次性求出所有通道算总面积百分比用
@@ -882,7 +882,7 @@ namespace PelteTor.Modules
                             areaPer = " " + areaPer;
                         }
 
-                        string? rawCon = results.List[j].rawCon.ToString("0.0000");
+                        string rawCon = results.List[j].rawCon.ToString("0.0000");
                         while (rawCon.Length < rawcollen)
                         {
                             rawCon = " " + rawCon;
@@ -920,7 +920,7 @@ namespace PelteTor.Modules
                     areaSumPer = " " + areaSumPer;
                 }
 
-                string? rawConSumCon = rawConSum.ToString("0.0000");
+                string rawConSumCon = rawConSum.ToString("0.0000");
                 while (rawConSumCon.Length < rawcollen)
                 {
                     rawConSumCon = " " + rawConSumCon;
@@ -981,7 +981,7 @@ namespace PelteTor.Modules
 
                 // The batch number is the first parameter of the sequence item's method value
                 // named "LIMS ID". It stays empty when that value is missing or has no parameters.
-                MtdValue? limsNode = data.ChromInfo.BindSeqItem.BindMtdValues.Find((MtdValue a) => a.Name == "LIMS ID");
+                MtdValue? limsNode = data.ChromInfo.BindSeqItem.BindMtdValues.Find(a => a.Name == "LIMS ID");
                 if (limsNode != null && limsNode.Params.Count > 0)
                 {
                     lims = limsNode.Params[0].Value.ToString();
@@ -1136,9 +1136,8 @@ namespace PelteTor.Modules
 
                             object value = property.GetValue(peak, null);
 
-                            if (value is string)
+                            if (value is string str)
                             {
-                                string str = (string)value;
                                 int charLength = GetCharLength(str);
                                 row = row + new string(' ', Math.Max(0, 11 - charLength)) + str + "  ";
                             }
@@ -1151,9 +1150,8 @@ namespace PelteTor.Modules
 
                             // Only double values are added to the totals. Integers and other types
                             // are shown but not summed.
-                            if (value is double)
+                            if (value is double num)
                             {
-                                double num = (double)value;
                                 totals[i] += num;
                             }
                         }
@@ -1257,7 +1255,7 @@ namespace PelteTor.Modules
                 writer.WriteLine("\"Seq. Line\",1,\"\"");
                 writer.WriteLine("\"Location\",1,\"\"");
                 writer.WriteLine("\"unused Loc.\",0,\"\"");
-                writer.WriteLine($"\"Inj\",{1},\"\"");
+                writer.WriteLine("\"Inj\",1,\"\"");
                 writer.WriteLine($"\"Inj Volume\",{0.1},\"μL\"");
                 writer.WriteLine($"\"Actual Inj Volume\",{0.1},\"μL\"");
                 writer.WriteLine("\"Sequence File\",\"" + mConfig.GetRootPath() + "/Sequences\",\"Test Sequence\"");
@@ -1394,8 +1392,6 @@ namespace PelteTor.Modules
         /// <param name="data"></param>
         private void ConvertSignal2File(ChromDataPackage data)
         {
-            StreamWriter sw = null;
-
             try
             {
                 if (data == null)
@@ -1407,7 +1403,7 @@ namespace PelteTor.Modules
 
                 for (int i = 0; i < data.Channels.Count; i++)
                 {
-                    if (data.Channels[i].Algorithm is ChromAlgorithm)
+                    if (data.Channels[i].Algorithm is ChromAlgorithm algorithm)
                     {
                         string name = dir + "/" + data.ChromInfo.List[i].RawData;
                         string type = UsrCfg.SignalType == ChromaSignalConvertType.CSV ? "csv" : "txt";
@@ -1427,21 +1423,21 @@ namespace PelteTor.Modules
                         if (UsrCfg.SignalType == ChromaSignalConvertType.Simple)
                         {
                             //旧版格式
-                            ((ChromAlgorithm)data.Channels[i].Algorithm).SaveRawData2Txt(saveFile, 0);
+                            algorithm.SaveRawData2Txt(saveFile, 0);
                         }
                         else if (UsrCfg.SignalType == ChromaSignalConvertType.Custom1)
                         {
                             //自定义格式
-                            SaveRawData2TxtCustom1(saveFile, ((ChromAlgorithm)data.Channels[i].Algorithm).GetRawLine());
+                            SaveRawData2TxtCustom1(saveFile, algorithm.GetRawLine());
                         }
                         else if (UsrCfg.SignalType == ChromaSignalConvertType.CSV)
                         {
                             //CSV格式
-                            SaveRawData2CSV(saveFile, ((ChromAlgorithm)data.Channels[i].Algorithm).GetRawLine());
+                            SaveRawData2CSV(saveFile, algorithm.GetRawLine());
                         }
                         else
                         {
-                            ((ChromAlgorithm)data.Channels[i].Algorithm).SaveRawData2Txt(saveFile, 1, Convert.ToDateTime(data.ChromInfo.Time), UsrCfg.TxtWithDate);
+                            algorithm.SaveRawData2Txt(saveFile, 1, Convert.ToDateTime(data.ChromInfo.Time), UsrCfg.TxtWithDate);
                         }
 
                         // Runs for each channel, so an exception in one channel stops the channels
@@ -1452,11 +1448,6 @@ namespace PelteTor.Modules
             }
             catch (Exception ex)
             {
-                if (sw != null)
-                {
-                    sw.Close();
-                }
-
                 Log.Error(ex);
             }
         }
