@@ -37,12 +37,13 @@ namespace PelteTor.Modules
         public string EncodingType = "";
 
         /// <summary>
-        /// Defaults to false; presumably controls whether exported text includes a date.
+        /// Defaults to false; when true, the Txt signal format writes clock times counted from
+        /// the run's start instead of minutes.
         /// </summary>
         public bool TxtWithDate = false;
 
         /// <summary>
-        /// 原始数据中的信号时间
+        /// 信号文件的名称格式，[n]为通道序号
         /// </summary>
         public string SignalFormat = "";
         /// <summary>
