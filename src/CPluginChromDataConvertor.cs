@@ -139,7 +139,7 @@ namespace PelteTor.Modules
         {
             // The report is written before the signal files. Each writer catches its own I/O
             // errors, so a failed report does not stop the signal export or the base call. An
-            // unknown EncodingType name is different: it throws from ExportReport and leaves this
+            // unknown EncodingType name is logged and ends ExportReport, not this
             // method.
             if (UsrCfg.ExportReport)
             {
@@ -168,8 +168,16 @@ namespace PelteTor.Modules
             if (!string.IsNullOrWhiteSpace(UsrCfg.EncodingType))
             {
                 // Any name Encoding.GetEncoding accepts works here, including code-page names,
-                // because Init registered the provider. An unknown name throws out of this method.
-                _encodingType = Encoding.GetEncoding(UsrCfg.EncodingType);
+                // because Init registered the provider. An unknown name is logged and no report is written.
+                try
+                {
+                    _encodingType = Encoding.GetEncoding(UsrCfg.EncodingType);
+                }
+                catch (Exception ex)
+                {
+                    Log.Error(ex);
+                    return;
+                }
             }
             else
             {
@@ -506,7 +514,9 @@ namespace PelteTor.Modules
                     }
                 }
                 // A zero total is replaced by 1, so percentages come out as 0 instead of NaN. The
-                // total line then shows 1 in place of 0.
+                // total line prints the sums from before the replacement.
+                double sumArea = totalArea;
+                double sumHeight = totalHeight;
                 if (totalArea == 0)
                 {
                     totalArea = 1;
@@ -613,13 +623,13 @@ namespace PelteTor.Modules
                 totaltitle += AddStr(" ", typelen + 1);
                 totaltitle += AddStr(" ", widthlen + 1);
 
-                string atotalArea = totalArea.ToString("E5").Replace("E+00", "e").Replace("E-00", "e-");
+                string atotalArea = sumArea.ToString("E5").Replace("E+00", "e").Replace("E-00", "e-");
                 while (atotalArea.Length < arealen)
                 {
                     atotalArea = " " + atotalArea;
                 }
 
-                string atotalHeight = totalHeight.ToString("E5").Replace("E+00", "e").Replace("E-00", "e-");
+                string atotalHeight = sumHeight.ToString("E5").Replace("E+00", "e").Replace("E-00", "e-");
                 while (atotalHeight.Length < heightlen)
                 {
                     atotalHeight = " " + atotalHeight;
@@ -809,6 +819,8 @@ namespace PelteTor.Modules
                     }
                 }
                 // A zero total is replaced by 1 so the percentages do not divide by zero.
+                double sumArea = totalArea;
+                double sumHeight = totalHeight;
                 if (totalArea == 0)
                 {
                     totalArea = 1;
@@ -902,13 +914,13 @@ namespace PelteTor.Modules
                 totaltitle += AddStr(" ", typelen + 1);
                 totaltitle += AddStr(" ", widthlen + 1);
 
-                string atotalArea = totalArea.ToString("E5").Replace("E+00", "e").Replace("E-00", "e-");
+                string atotalArea = sumArea.ToString("E5").Replace("E+00", "e").Replace("E-00", "e-");
                 while (atotalArea.Length < arealen)
                 {
                     atotalArea = " " + atotalArea;
                 }
 
-                string atotalHeight = totalHeight.ToString("E5").Replace("E+00", "e").Replace("E-00", "e-");
+                string atotalHeight = sumHeight.ToString("E5").Replace("E+00", "e").Replace("E-00", "e-");
                 while (atotalHeight.Length < heightlen)
                 {
                     atotalHeight = " " + atotalHeight;

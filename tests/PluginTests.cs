@@ -264,7 +264,7 @@ namespace CPluginChromData.Tests
         }
 
         [Fact]
-        public void Encoding_GbkBytes_Utf8WithoutMark_UnknownNameThrows()
+        public void Encoding_GbkBytes_Utf8WithoutMark_UnknownNameSkipsOnlyTheReport()
         {
             CPluginChromDataConvertor plugin = Start();
             plugin.UsrCfg.ConvertType = ChromaDataConvertType.AgilentTxt1;
@@ -279,7 +279,9 @@ namespace CPluginChromData.Tests
             }
 
             plugin.UsrCfg.EncodingType = "no-such-encoding";
-            Assert.ThrowsAny<ArgumentException>(() => plugin.AfterUpdateData(Run(), 0));
+            plugin.UsrCfg.ExportSignal = true;
+            Assert.Equal("", plugin.AfterUpdateData(Run(), 0).Info);
+            Assert.True(File.Exists(RunDir + "/ch1.txt"));
         }
     }
 }
